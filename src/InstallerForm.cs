@@ -212,6 +212,8 @@ internal sealed class InstallerForm : Form {
             }
             catch (OperationCanceledException ex) {
                 MessageBox.Show(this, ex.Message, WindowTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                _operationInProgress = false;
+                Enabled = true;
                 Close();
             }
             catch (Exception ex) {

@@ -1,0 +1,90 @@
+/*
+ * Gives one test its own stand-in Windows: a state folder for stubs/powershell.exe, its own local
+ * and roaming application data, and no registry keys of the installer before or after it. Tests
+ * run one at a time, as they share the environment and the registry.
+ */
+using System.Reflection;
+using Microsoft.Win32;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PelsaTra.VirtualPrinter.Installer;
+
+internal sealed class StandInWindows : IDisposable {
+    private const string RunOnceKeyPath = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
+    private static readonly string[] Variables = { "WINDOWS_STAND_IN", "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
+    private readonly string?[] _saved = Variables.Select(Environment.GetEnvironmentVariable).ToArray();
+
+    public StandInWindows() {
+        Environment.SetEnvironmentVariable("WINDOWS_STAND_IN", State);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "roaming"));
+        RemoveRegistryKeys();
+    }
+
+    public string Root { get; } = Path.Combine(Path.GetTempPath(), "installer-test-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>
+    /// The state folder of stubs/powershell.exe: packages/, printers/ and launches.log.
+    /// </summary>
+    public string State => Path.Combine(Root, "windows");
+
+    public static string? RunOnceCommand() {
+        using var key = Registry.CurrentUser.OpenSubKey(RunOnceKeyPath);
+        return key?.GetValue("PelsaTraVirtualPrinterInstaller") as string;
+    }
+
+    /// <summary>
+    /// Runs Program.Main with these arguments on a UI thread of its own, as a user starts the
+    /// installer, and returns that thread.
+    /// </summary>
+    public static Thread StartProgram(params string[] args) {
+        var main = typeof(InstallerForm).Assembly.GetType("PelsaTra.VirtualPrinter.Installer.Program")!
+            .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
+        var thread = new Thread(() => main.Invoke(null, new object[] { args })) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return thread;
+    }
+
+    /// <summary>
+    /// Waits until the open installer window meets the condition, read on its UI thread, and
+    /// returns that window.
+    /// </summary>
+    public static Form WaitForForm(Func<Form, bool> condition) {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (DateTime.UtcNow < deadline) {
+            var form = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open is InstallerForm);
+            if (form is { IsHandleCreated: true, Visible: true } && (bool)form.Invoke(new Func<bool>(() => condition(form)))) {
+                return form;
+            }
+
+            Thread.Sleep(100);
+        }
+
+        throw new TimeoutException("The installer window did not reach the expected state.");
+    }
+
+    public static IEnumerable<Control> Descendants(Control root) {
+        return root.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
+    }
+
+    public void Dispose() {
+        RemoveRegistryKeys();
+        for (var i = 0; i < Variables.Length; i++) {
+            Environment.SetEnvironmentVariable(Variables[i], _saved[i]);
+        }
+
+        try {
+            Directory.Delete(Root, recursive: true);
+        }
+        catch (IOException) {
+        }
+    }
+
+    private static void RemoveRegistryKeys() {
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\PelsaTra", throwOnMissingSubKey: false);
+        using var runOnce = Registry.CurrentUser.OpenSubKey(RunOnceKeyPath, writable: true);
+        runOnce?.DeleteValue("PelsaTraVirtualPrinterInstaller", throwOnMissingValue: false);
+    }
+}
