@@ -213,6 +213,7 @@ internal sealed class InstallerForm : Form {
             catch (OperationCanceledException ex) {
                 MessageBox.Show(this, ex.Message, WindowTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 _operationInProgress = false;
+                UseWaitCursor = false;
                 Enabled = true;
                 Close();
             }

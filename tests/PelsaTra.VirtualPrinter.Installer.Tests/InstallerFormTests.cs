@@ -46,7 +46,23 @@ public sealed class InstallerFormTests {
             form.Invoke(new Action(form.Close));
         }
 
-        Assert.True(program.Join(TimeSpan.FromSeconds(30)));
+        Assert.True(program.Wait(TimeSpan.FromSeconds(30)));
+    }
+
+    [Fact]
+    public async Task RefusedRestartAfterRemovalClosesTheWindow() {
+        using var windows = new StandInWindows();
+        await InstallerServices.InstallBundleAsync(InstallerServices.ExtractBundle());
+        File.WriteAllText(Path.Combine(windows.State, "restart-pending"), "");
+
+        var program = StandInWindows.StartProgram();
+        Answer(DialogResult.OK);
+        Answer(DialogResult.Yes);
+        Answer(DialogResult.OK);
+
+        Assert.True(program.Wait(TimeSpan.FromSeconds(30)));
+        Assert.False(await InstallerServices.IsPackageInstalledAsync());
+        Assert.EndsWith("\" --resume", StandInWindows.RunOnceCommand());
     }
 
     [Fact]
@@ -66,7 +82,7 @@ public sealed class InstallerFormTests {
         form.Invoke(new Action(form.Close));
         Assert.False(form.IsDisposed);
 
-        Assert.True(program.Join(TimeSpan.FromSeconds(30)));
+        Assert.True(program.Wait(TimeSpan.FromSeconds(30)));
         Assert.True(form.IsDisposed);
         Assert.True(File.Exists(Path.Combine(windows.State, "packages", "PelsaTra.VirtualPrinter")));
         Assert.True(File.Exists(Path.Combine(windows.State, "printers", "ほぼ紙 仮想プリンター")));
@@ -82,5 +98,27 @@ public sealed class InstallerFormTests {
         Assert.Contains("Install completed.", log);
         Assert.Null(InstallerServices.LoadResumeState());
         Assert.Null(StandInWindows.RunOnceCommand());
+    }
+
+    /// <summary>
+    /// Waits for the next message box that the installer window owns and closes it with this answer.
+    /// </summary>
+    private static void Answer(DialogResult answer) {
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (DateTime.UtcNow < deadline) {
+            var box = Application.OpenForms.OfType<InstallerForm>().SelectMany(form => form.OwnedForms).FirstOrDefault(owned => owned.Visible);
+            if (box != null) {
+                box.Invoke(new Action(() => box.DialogResult = answer));
+                while (box.Visible) {
+                    Thread.Sleep(100);
+                }
+
+                return;
+            }
+
+            Thread.Sleep(100);
+        }
+
+        throw new TimeoutException("No message box opened.");
     }
 }

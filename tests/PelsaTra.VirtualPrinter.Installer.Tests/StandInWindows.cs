@@ -3,6 +3,7 @@
  * and roaming application data, and no registry keys of the installer before or after it. Tests
  * run one at a time, as they share the environment and the registry.
  */
+using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Win32;
 
@@ -13,7 +14,20 @@ namespace PelsaTra.VirtualPrinter.Installer;
 internal sealed class StandInWindows : IDisposable {
     private const string RunOnceKeyPath = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
     private static readonly string[] Variables = { "WINDOWS_STAND_IN", "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
+    private static readonly MethodInfo Main = typeof(InstallerForm).Assembly.GetType("PelsaTra.VirtualPrinter.Installer.Program")!
+        .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
+    private static readonly BlockingCollection<Action> Starts = new();
     private readonly string?[] _saved = Variables.Select(Environment.GetEnvironmentVariable).ToArray();
+
+    static StandInWindows() {
+        var thread = new Thread(() => {
+            foreach (var start in Starts.GetConsumingEnumerable()) {
+                start();
+            }
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+    }
 
     public StandInWindows() {
         Environment.SetEnvironmentVariable("WINDOWS_STAND_IN", State);
@@ -35,16 +49,22 @@ internal sealed class StandInWindows : IDisposable {
     }
 
     /// <summary>
-    /// Runs Program.Main with these arguments on a UI thread of its own, as a user starts the
-    /// installer, and returns that thread.
+    /// Runs Program.Main with these arguments, as a user starts the installer, and returns its
+    /// end. Every run takes the same UI thread, as Mono posts awaited work of every window to the
+    /// thread of the first one.
     /// </summary>
-    public static Thread StartProgram(params string[] args) {
-        var main = typeof(InstallerForm).Assembly.GetType("PelsaTra.VirtualPrinter.Installer.Program")!
-            .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
-        var thread = new Thread(() => main.Invoke(null, new object[] { args })) { IsBackground = true };
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        return thread;
+    public static Task StartProgram(params string[] args) {
+        var end = new TaskCompletionSource<bool>();
+        Starts.Add(() => {
+            try {
+                Main.Invoke(null, new object[] { args });
+                end.SetResult(true);
+            }
+            catch (Exception ex) {
+                end.SetException(ex);
+            }
+        });
+        return end.Task;
     }
 
     /// <summary>
