@@ -56,11 +56,12 @@ internal static class WindowSizing {
     /// Scales left and right by the horizontal DPI, top and bottom by the vertical DPI.
     /// </summary>
     public static Padding ScalePadding(Control control, int left, int top, int right, int bottom) {
+        using var graphics = control.CreateGraphics();
         return new Padding(
-            ScaleX(control, left),
-            ScaleY(control, top),
-            ScaleX(control, right),
-            ScaleY(control, bottom));
+            Scale(left, graphics.DpiX),
+            Scale(top, graphics.DpiY),
+            Scale(right, graphics.DpiX),
+            Scale(bottom, graphics.DpiY));
     }
 
     private static int Scale(int value, float dpi) {
