@@ -14,8 +14,8 @@ internal sealed class InstallerResumeState {
 
 internal static partial class InstallerServices {
     private const string ResumeKeyPath = ProductKeyPath + @"\Installer\Resume";
-    private const string RunOnceKeyPath = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
-    private const string RunOnceValueName = "PelsaTraVirtualPrinterInstaller";
+    internal const string RunOnceKeyPath = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
+    internal const string RunOnceValueName = "PelsaTraVirtualPrinterInstaller";
 
     /// <summary>
     /// Null when no resume key exists or its DataRoot is blank.

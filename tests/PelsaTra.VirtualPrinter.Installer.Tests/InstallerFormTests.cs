@@ -104,21 +104,11 @@ public sealed class InstallerFormTests {
     /// Waits for the next message box that the installer window owns and closes it with this answer.
     /// </summary>
     private static void Answer(DialogResult answer) {
-        var deadline = DateTime.UtcNow.AddSeconds(30);
-        while (DateTime.UtcNow < deadline) {
-            var box = Application.OpenForms.OfType<InstallerForm>().SelectMany(form => form.OwnedForms).FirstOrDefault(owned => owned.Visible);
-            if (box != null) {
-                box.Invoke(new Action(() => box.DialogResult = answer));
-                while (box.Visible) {
-                    Thread.Sleep(100);
-                }
-
-                return;
-            }
-
+        Form? box = null;
+        StandInWindows.WaitForForm(form => (box = form.OwnedForms.FirstOrDefault(owned => owned.Visible)) != null);
+        box!.Invoke(new Action(() => box.DialogResult = answer));
+        while (box.Visible) {
             Thread.Sleep(100);
         }
-
-        throw new TimeoutException("No message box opened.");
     }
 }

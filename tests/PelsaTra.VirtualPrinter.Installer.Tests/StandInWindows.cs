@@ -12,7 +12,6 @@ using Microsoft.Win32;
 namespace PelsaTra.VirtualPrinter.Installer;
 
 internal sealed class StandInWindows : IDisposable {
-    private const string RunOnceKeyPath = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
     private static readonly string[] Variables = { "WINDOWS_STAND_IN", "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
     private static readonly MethodInfo Main = typeof(InstallerForm).Assembly.GetType("PelsaTra.VirtualPrinter.Installer.Program")!
         .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!;
@@ -44,8 +43,8 @@ internal sealed class StandInWindows : IDisposable {
     public string State => Path.Combine(Root, "windows");
 
     public static string? RunOnceCommand() {
-        using var key = Registry.CurrentUser.OpenSubKey(RunOnceKeyPath);
-        return key?.GetValue("PelsaTraVirtualPrinterInstaller") as string;
+        using var key = Registry.CurrentUser.OpenSubKey(InstallerServices.RunOnceKeyPath);
+        return key?.GetValue(InstallerServices.RunOnceValueName) as string;
     }
 
     /// <summary>
@@ -104,7 +103,6 @@ internal sealed class StandInWindows : IDisposable {
 
     private static void RemoveRegistryKeys() {
         Registry.CurrentUser.DeleteSubKeyTree(@"Software\PelsaTra", throwOnMissingSubKey: false);
-        using var runOnce = Registry.CurrentUser.OpenSubKey(RunOnceKeyPath, writable: true);
-        runOnce?.DeleteValue("PelsaTraVirtualPrinterInstaller", throwOnMissingValue: false);
+        InstallerServices.ClearResumeState();
     }
 }
