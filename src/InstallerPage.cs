@@ -1,6 +1,5 @@
 /*
- * Declares the wizard's three pages and an immutable value pairing a command's exit code with its
- * two output texts.
+ * Declares the wizard's three pages.
  */
 namespace PelsaTra.VirtualPrinter.Installer;
 
@@ -10,5 +9,3 @@ internal enum InstallerPage
     Installing,
     Complete
 }
-
-internal readonly record struct ProcessResult(int ExitCode, string StandardOutput, string StandardError);
