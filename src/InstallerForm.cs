@@ -581,7 +581,7 @@ internal sealed class InstallerForm : Form {
                 .Select(image => Math.Max(1, (int)Math.Round(commonHeight * (image.Width / (double)image.Height))))
                 .ToArray();
             var widthError = availableWidth - displayWidths.Sum();
-            displayWidths[displayWidths.Length - 1] = Math.Max(1, displayWidths[^1] + widthError);
+            displayWidths[^1] = Math.Max(1, displayWidths[^1] + widthError);
 
             var diagram = new Panel {
                 Width = width,
