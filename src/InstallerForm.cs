@@ -621,7 +621,7 @@ internal sealed class InstallerForm : Form {
     }
 
     private static FlowLayoutPanel CreateStack() {
-        var panel = new FlowLayoutPanel {
+        return new FlowLayoutPanel {
             Dock = DockStyle.Fill,
             FlowDirection = FlowDirection.TopDown,
             WrapContents = false,
@@ -630,7 +630,6 @@ internal sealed class InstallerForm : Form {
             Margin = Padding.Empty,
             Padding = Padding.Empty
         };
-        return panel;
     }
 
     /// <summary>
