@@ -13,7 +13,7 @@ internal sealed class InstallerResumeState {
 }
 
 internal static partial class InstallerServices {
-    private const string ResumeKeyPath = ProductKeyPath + @"\Installer\Resume";
+    internal const string ResumeKeyPath = ProductKeyPath + @"\Installer\Resume";
     internal const string RunOnceKeyPath = @"Software\Microsoft\Windows\CurrentVersion\RunOnce";
     internal const string RunOnceValueName = "PelsaTraVirtualPrinterInstaller";
 

@@ -69,7 +69,7 @@ public sealed class InstallerFormTests {
     public void InstallRunsAllStepsLaunchesGuideAndCloses() {
         using var windows = new StandInWindows();
         var dataRoot = Path.Combine(windows.Root, "data");
-        using (var resume = Registry.CurrentUser.CreateSubKey(@"Software\PelsaTra\VirtualPrinter\Installer\Resume")) {
+        using (var resume = Registry.CurrentUser.CreateSubKey(InstallerServices.ResumeKeyPath)) {
             resume.SetValue("DataRoot", dataRoot + Path.DirectorySeparatorChar);
         }
 

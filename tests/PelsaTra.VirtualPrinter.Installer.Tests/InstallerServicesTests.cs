@@ -52,7 +52,7 @@ public sealed class InstallerServicesTests {
     [Fact]
     public void BlankSavedDataRootGivesNoResumeState() {
         using var windows = new StandInWindows();
-        using (var resume = Registry.CurrentUser.CreateSubKey(@"Software\PelsaTra\VirtualPrinter\Installer\Resume")) {
+        using (var resume = Registry.CurrentUser.CreateSubKey(InstallerServices.ResumeKeyPath)) {
             resume.SetValue("DataRoot", " ");
         }
 
